@@ -1,7 +1,5 @@
-using TELTATRO.Common.Extensions;
 using TELTATRO.Common.Logging;
 using TELTATRO.Communication.Contracts.Parts;
-using TELTATRO.CQRS.Core.Attributes;
 using TELTATRO.CQRS.Core.Base;
 using TELTATRO.CQRS.Core.EnrichedEvents;
 using TELTATRO.CQRS.Core.ReadModel;
@@ -17,7 +15,6 @@ using Ticketing.Core.Configuration;
 using Ticketing.Core.Domain.Events;
 using Ticketing.Core.Domain.Events.StatusUpdates;
 using Ticketing.Core.Domain.ReadModel;
-using Ticketing.Core.Domain.Service.Commands.Ticket;
 using Ticketing.Core.Model;
 using static TELTATRO.Messaging.Core.Workflow.BuilderExtensions.CommunicationServiceTasks;
 using DocumentBuilder.Contracts;

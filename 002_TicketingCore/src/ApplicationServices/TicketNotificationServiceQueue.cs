@@ -1,4 +1,3 @@
-using TELTATRO.CQRS.Core.Attributes;
 using TELTATRO.CQRS.Core.ReadModel;
 using Microsoft.Extensions.Options;
 using Ticketing.Core.Configuration;

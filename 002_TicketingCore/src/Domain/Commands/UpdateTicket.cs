@@ -1,4 +1,4 @@
-using B3.CQRS.Core.Base;
+using TELTATRO.CQRS.Core.Base;
 using Ticketing.Core.Domain.Model.TicketParts;
 
 namespace Ticketing.Core.Domain.Commands

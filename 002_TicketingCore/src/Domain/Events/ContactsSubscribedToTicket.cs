@@ -1,4 +1,4 @@
-using B3.CQRS.Core.Base;
+using TELTATRO.CQRS.Core.Base;
 using Ticketing.Core.Model;
 
 namespace Ticketing.Core.Domain.Events

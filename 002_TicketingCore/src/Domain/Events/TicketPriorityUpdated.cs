@@ -1,4 +1,4 @@
-using B3.CQRS.Core.EnrichedEvents;
+using TELTATRO.CQRS.Core.EnrichedEvents;
 using Ticketing.Core.Domain.Model.TicketParts;
 
 namespace Ticketing.Core.Domain.Events

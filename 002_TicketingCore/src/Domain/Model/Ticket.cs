@@ -1,6 +1,7 @@
-using B3.CQRS.Core.Base;
-using B3.CQRS.Core.CQRS;
-using B3.CQRS.Core.EnrichedEvents.Parts;
+using TELTATRO.CQRS.Core.Base;
+using TELTATRO.CQRS.Core.CQRS;
+using TELTATRO.CQRS.Core.EnrichedEvents.Parts;
+using Ticketing.Core.ApplicationServices;
 using Ticketing.Core.Domain.Commands;
 using Ticketing.Core.Domain.Commands.StatusUpdates;
 using Ticketing.Core.Domain.Events;
@@ -26,6 +27,7 @@ public class Ticket : Aggregate<Ticket>,
     IHandleCommand<AssignPersonToTicket>,
     IHandleCommand<ReopenTicket>,
     IHandleCommand<UpdateTicketPriority>,
+    IHandleCommand<SubscribeContactsToTicket>,
     IApplyEvent<TicketCreated>,
     IApplyEvent<TicketUpdated>,
     IApplyEvent<TicketPlacedOnHold>,
@@ -34,7 +36,8 @@ public class Ticket : Aggregate<Ticket>,
     IApplyEvent<TicketCancelled>,
     IApplyEvent<PersonAssignedToTicket>,
     IApplyEvent<TicketReopened>,
-    IApplyEvent<TicketPriorityUpdated>
+    IApplyEvent<TicketPriorityUpdated>,
+    IApplyEvent<ContactsSubscribedToTicket>
 {
     /// <summary>
     /// Subscribers start empty so Apply(PersonAssignedToTicket) can search and add before any
@@ -136,7 +139,7 @@ public class Ticket : Aggregate<Ticket>,
     ///     Returns true if the ticket is in an active state, such as New, InProgress, or OnHold.
     ///     Returns false if the ticket is in a completed, cancelled, or deferred state.
     /// </summary>
-    public bool IsActiveStatus => Status.IsActive();
+    public bool IsActiveStatus => Extensions.TicketStatusExtensions.IsActive(Status);
 
     /// <summary>
     ///     Creates a new ticket with the specified details.
@@ -165,6 +168,7 @@ public class Ticket : Aggregate<Ticket>,
             ReportedByFriendlyID = c.ReportedByFriendlyID,
             ReportedByMobilePhone = c.ReportedByMobilePhone,
             ReportedByEmailAddress = c.ReportedByEmailAddress,
+            AssignedToPersonFriendlyID = c.AssignedToTicketingContact?.FriendlyID,
             NotificationMetadata = new NotificationMetadata()
             {
                 ShouldNotify = true,
@@ -534,5 +538,40 @@ public class Ticket : Aggregate<Ticket>,
     {
         // Overwrites the priority set at creation or by an earlier update.
         TicketPriority = e.TicketPriority;
+    }
+
+    /// <summary>
+    ///     Subscribes contacts, and people known only by an email address, to the ticket's notifications.
+    /// </summary>
+    /// <param name="c">The command naming the contacts and the ad-hoc email addresses.</param>
+    /// <returns>An event naming the contacts and addresses to subscribe.</returns>
+    public IEnumerable<DomainEvent> Handle(SubscribeContactsToTicket c)
+    {
+        yield return new ContactsSubscribedToTicket
+        {
+            ID = Guid.NewGuid(),
+            Created = DateTime.UtcNow,
+            CreatedBy = c.CreatedBy,
+            AggregateID = c.AggregateID,
+            NotificationSubscribers = c.NotificationSubscribers,
+            AdHocNotificationSubscriberEmails = c.AdHocNotificationSubscriberEmails
+        };
+    }
+
+    /// <summary>
+    /// Adds each contact once. An ad-hoc address that SimpleEmailAddressValidator accepts becomes a
+    /// contact of its own, named by the address; others are skipped.
+    /// </summary>
+    public void Apply(ContactsSubscribedToTicket e)
+    {
+        var adHocContacts = (e.AdHocNotificationSubscriberEmails ?? [])
+            .Where(SimpleEmailAddressValidator.TestIfEmailIsValid)
+            .Select(email => new TicketingContact { TenantCode = TenantCode, IsActive = true, FriendlyID = email.Trim(), EmailAddress = email.Trim() });
+
+        foreach (var contact in (e.NotificationSubscribers ?? []).Concat(adHocContacts))
+        {
+            if (!NotificationSubscribers.Contains(contact))
+                NotificationSubscribers.Add(contact);
+        }
     }
 }

@@ -35,7 +35,7 @@ public class CurrentTicket : PersistableEntity
     /// <summary>
     /// Derived from Status, so it changes whenever Status does.
     /// </summary>
-    public bool IsActiveStatus => this.Status.IsActive();
+    public bool IsActiveStatus => Extensions.TicketStatusExtensions.IsActive(this.Status);
 
     public string Title { get; set; }
     public string Description { get; set; }

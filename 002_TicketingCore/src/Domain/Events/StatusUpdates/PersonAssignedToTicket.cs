@@ -1,4 +1,4 @@
-using B3.CQRS.Core.EnrichedEvents;
+using TELTATRO.CQRS.Core.EnrichedEvents;
 using Ticketing.Core.Model;
 
 namespace Ticketing.Core.Domain.Events.StatusUpdates;

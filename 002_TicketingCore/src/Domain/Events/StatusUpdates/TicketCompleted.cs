@@ -1,4 +1,4 @@
-using B3.CQRS.Core.EnrichedEvents;
+using TELTATRO.CQRS.Core.EnrichedEvents;
 
 namespace Ticketing.Core.Domain.Events.StatusUpdates;
 

@@ -5,6 +5,7 @@ using TELTATRO.CQRS.Core.ReadModel;
 using TELTATRO.Data.Core.Repositories;
 using Microsoft.Extensions.Options;
 using Ticketing.Core.Configuration;
+using Ticketing.Core.Domain.Commands;
 using Ticketing.Core.Domain.Events;
 using Ticketing.Core.Domain.Events.StatusUpdates;
 using Ticketing.Core.Domain.Events.Ticket.Core.Domain.Events;
@@ -32,7 +33,8 @@ public class CurrentTicketWriteHandler
     ISubscribeToAsync<TicketReopened>,
     ISubscribeToAsync<TicketNoteWasAdded>,
     ISubscribeToAsync<PersonAssignedToTicket>,
-    ISubscribeToAsync<TicketPriorityUpdated>
+    ISubscribeToAsync<TicketPriorityUpdated>,
+    ISubscribeToAsync<ContactsSubscribedToTicket>
 {
     private readonly IEntityRepositoryCache<CurrentTicket, Guid> _currentTicketEntityRepositoryCache = currentTicketEntityRepositoryCache;
     private readonly IEventStore _eventStore = eventStore;
@@ -135,4 +137,7 @@ public class CurrentTicketWriteHandler
 
     public async Task Apply(TicketPriorityUpdated e, string tenantCode) =>
     await Rebuild(e.AggregateID, tenantCode, e.CreatedBy);
+
+    public async Task Apply(ContactsSubscribedToTicket e, string tenantCode) =>
+        await Rebuild(e.AggregateID, tenantCode, e.CreatedBy);
 }

@@ -4,6 +4,7 @@ using TELTATRO.CQRS.Core.ReadModel;
 using TELTATRO.Data.Core.Repositories;
 using Microsoft.Extensions.Options;
 using Ticketing.Core.Configuration;
+using Ticketing.Core.Domain.Commands;
 using Ticketing.Core.Domain.Events;
 using Ticketing.Core.Domain.Events.StatusUpdates;
 using Ticketing.Core.Domain.Events.Ticket.Core.Domain.Events;
@@ -29,7 +30,8 @@ public class NotificationSubscriberTicketSummaryWriteHandler
     ISubscribeToAsync<TicketStartedInProgress>,
     ISubscribeToAsync<TicketReopened>,
     ISubscribeToAsync<PersonAssignedToTicket>,
-    ISubscribeToAsync<TicketPriorityUpdated>
+    ISubscribeToAsync<TicketPriorityUpdated>,
+    ISubscribeToAsync<ContactsSubscribedToTicket>
 {
     private readonly IEntityRepositoryCache<NotificationSubscriberTicketSummary, Guid> _notificationSubscriberTicketSummaryEntityRepositoryCache = notificationSubscriberTicketSummaryEntityRepositoryCache;
     private readonly IEventStore _eventStore = eventStore;
@@ -125,5 +127,8 @@ public class NotificationSubscriberTicketSummaryWriteHandler
         await Rebuild(e.AggregateID, tenantCode, e.CreatedBy);
 
     public async Task Apply(TicketPriorityUpdated e, string tenantCode) =>
+        await Rebuild(e.AggregateID, tenantCode, e.CreatedBy);
+
+    public async Task Apply(ContactsSubscribedToTicket e, string tenantCode) =>
         await Rebuild(e.AggregateID, tenantCode, e.CreatedBy);
 }

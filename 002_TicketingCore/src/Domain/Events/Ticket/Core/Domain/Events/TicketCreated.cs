@@ -1,4 +1,4 @@
-using B3.CQRS.Core.EnrichedEvents;
+using TELTATRO.CQRS.Core.EnrichedEvents;
 using Ticketing.Core.Domain.Model.TicketParts;
 
 namespace Ticketing.Core.Domain.Events.Ticket.Core.Domain.Events;
@@ -25,6 +25,10 @@ public class TicketCreated
     public string? ReportedByFriendlyID { get; set; }
     public string? ReportedByEmailAddress { get; set; }
     public string? ReportedByMobilePhone { get; set; }
+    /// <summary>
+    /// The FriendlyID of the contact that the creating command assigned, if any.
+    /// </summary>
+    public string? AssignedToPersonFriendlyID { get; set; }
 
     /// <summary>
     ///     An ID that will be used to create an event stream for each ticket note that is
