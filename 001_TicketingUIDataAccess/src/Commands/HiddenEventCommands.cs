@@ -1,6 +1,6 @@
-using B3.Common.ErrorHandling.Exceptions;
-using B3.Common.Logging;
-using B3.Common.OtherExtensions;
+using TELTATRO.Common.ErrorHandling.Exceptions;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.OtherExtensions;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;

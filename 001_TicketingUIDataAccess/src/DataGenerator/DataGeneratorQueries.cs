@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Net.Http;
-using B3.Common.ErrorHandling.Exceptions;
-using B3.Common.Logging;
+using TELTATRO.Common.ErrorHandling.Exceptions;
+using TELTATRO.Common.Logging;
 
 namespace Ticketing.UI.DataAccess.DataGenerator
 {

@@ -53,6 +53,8 @@ namespace Ticketing.UI.DataAccess.Extensions
                 Queries.HiddenEventQueries>();
             services.AddTicketingHttpClient<IHiddenEventCommands,
                 Commands.HiddenEventCommands>();
+            services.AddTicketingHttpClient<INotificationSubscriberTicketSummaryAPIQueries,
+                NotificationSubscriberTicketSummaryQueries>();
 
             
             //NoteStream API and Logic

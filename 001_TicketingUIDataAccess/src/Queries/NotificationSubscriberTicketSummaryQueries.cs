@@ -1,7 +1,7 @@
-using B3.CQRS.Core;
-using B3.Common.ErrorHandling.Exceptions;
-using B3.Common.Logging;
-using B3.Common.OtherExtensions;
+using TELTATRO.CQRS.Core;
+using TELTATRO.Common.ErrorHandling.Exceptions;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.OtherExtensions;
 using Newtonsoft.Json;
 using Ticketing.Core.Domain.ReadModel;
 

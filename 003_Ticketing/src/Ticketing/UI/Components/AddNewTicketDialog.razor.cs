@@ -229,7 +229,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
             Title = _title ?? "New Request",
             Description = _ticketDescription ?? "",
             Category = _selectedTicketCategory,
-            TicketPriority = Core.Domain.Model.TicketParts.TicketPriority.Medium,
+            TicketPriority = Core.Domain.Model.TicketParts.TicketPriority.Normal,
             RelatedRecordFriendlyID = _relatedRecordFriendlyID,
             ReportedByFriendlyID = currentUserDisplayName,
             ReportedByEmailAddress = "",

@@ -1,7 +1,6 @@
-using B3.Common.Logging;
-using B3.Common.OtherExtensions;
-using B3.UI.Components.Basic;
-using B3.UI.Core.Navigation;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.OtherExtensions;
+using TELTATRO.UI.Components.Basic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Syncfusion.Blazor.Grids;

@@ -1,4 +1,4 @@
-using B3.Common.OtherExtensions;
+using TELTATRO.Common.OtherExtensions;
 using Humanizer;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -7,7 +7,7 @@ namespace Ticketing.UI.Components.JSModules
         /// <summary>
         /// A static web asset path, resolved by the browser relative to the app base.
         /// </summary>
-        public override string ModulePath => "./_content/Ticket.UI.Components/cookieHandler.js";
+        public override string ModulePath => "./_content/Ticketing.UI.Components/cookieHandler.js";
         public CookieHandler(IJSRuntime jsRuntime) : base(jsRuntime) { }
 
 

@@ -1,5 +1,5 @@
-using B3.Common.SessionState;
-using B3.Common.Tenancy;
+using TELTATRO.Common.SessionState;
+using TELTATRO.Common.Tenancy;
 using Microsoft.JSInterop;
 using Ticketing.UI.Components.JSModules;
 
