@@ -153,12 +153,15 @@ namespace TELTATRO.CQRS.Core.CQRS
     /// </summary>
     public class AggregateCommandHandler(IEventStore eventStore, IServiceProvider serviceProvider)
     {
-        public async Task<T> Handle<T, TCommand>(TCommand command, string tenantCode)
-            where T : Aggregate<T>, IHandleCommand<TCommand>, new()
-            where TCommand : DomainCommand
+        public async Task<T> Handle<T>(DomainCommand command, string tenantCode) where T : Aggregate<T>, new()
         {
+            var handler = typeof(IHandleCommand<>).MakeGenericType(command.GetType());
             var (aggregate, _) = await AggregateFactory.GetHydratedAggregateWithLastEvent<T>(command.AggregateID, tenantCode, eventStore);
-            foreach (var e in aggregate.Handle(command).ToList())
+            if (!handler.IsInstanceOfType(aggregate))
+                throw new InvalidOperationException($"{typeof(T).Name} does not handle {command.GetType().Name}.");
+
+            var events = (IEnumerable<DomainEvent>)handler.GetMethod("Handle")!.Invoke(aggregate, BindingFlags.DoNotWrapExceptions, null, [command], null)!;
+            foreach (var e in events.ToList())
             {
                 await eventStore.SaveEvent(e, tenantCode);
                 AggregateFactory.ApplyEvent(aggregate, e);

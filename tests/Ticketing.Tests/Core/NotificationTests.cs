@@ -16,7 +16,6 @@ using Ticketing.Core.Domain.Events.Ticket.Core.Domain.Events;
 using Ticketing.Core.Domain.Model;
 using Ticketing.Core.Domain.Model.TicketParts;
 using Ticketing.Core.Domain.ReadModel;
-using Ticketing.Core.Domain.ReadModel.QueryHandlers;
 using Ticketing.Core.Model;
 using static Ticketing.Tests.CoreServices;
 using static Ticketing.Tests.Core.TicketTests;
@@ -34,8 +33,8 @@ public class NotificationTests
         var queue = scope.ServiceProvider.GetRequiredService<IEntityRepositoryCache<QueuedTicketNotification, Guid>>().GetRepositoryForTenant(Tenant, Tag);
         var create = NewTicket();
 
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
-        await commands.Handle<Ticket, PlaceTicketOnHold>(new PlaceTicketOnHold { AggregateID = create.AggregateID, CreatedBy = "Tester", HoldReasonNote = "Waiting for parts" }, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
+        await commands.Handle<Ticket>(new PlaceTicketOnHold { AggregateID = create.AggregateID, CreatedBy = "Tester", HoldReasonNote = "Waiting for parts" }, Tenant);
         var entry = await queue.GetByID(create.AggregateID);
         Assert.Equal([("TicketCreated", "Kitchen"), ("TicketPlacedOnHold", "Waiting for parts")], entry.Events.Select(x => (x.EventName, x.Note)));
 
@@ -56,8 +55,8 @@ public class NotificationTests
         var sender = scope.ServiceProvider.GetRequiredService<TicketNotificationEmailSender>();
         var rts = new TicketingRTSConfiguration { ReadModelDataStoreConfigurationTag = Tag };
         var create = NewTicket(Contact("Alex Morgan", "alex@mail.example"));
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
-        await commands.Handle<Ticket, SubscribeContactsToTicket>(new SubscribeContactsToTicket { AggregateID = create.AggregateID, NotificationSubscribers = [Contact("Jordan Blake")] }, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
+        await commands.Handle<Ticket>(new SubscribeContactsToTicket { AggregateID = create.AggregateID, NotificationSubscribers = [Contact("Jordan Blake")] }, Tenant);
 
         Assert.Equal(0, await sender.ProcessNotifications(Tenant, rts, CancellationToken.None));
         var entry = await queue.GetByID(create.AggregateID);
@@ -72,27 +71,24 @@ public class NotificationTests
         Assert.Null(await queue.GetByID(create.AggregateID));
     }
 
-    private class SummaryRows(params NotificationSubscriberTicketSummary[] rows) : INotificationSubscriberTicketSummaryQueries
-    {
-        public Task<ICollection<NotificationSubscriberTicketSummary>> GetAll(string tenantCode) => Task.FromResult<ICollection<NotificationSubscriberTicketSummary>>(rows);
-    }
-
     private static NotificationSubscriberTicketSummary Row(string email, string ticket, TicketPriority priority) =>
-        new() { SubscriberEmailAddress = email, SubscriberFirstName = "Sam", TicketFriendlyID = ticket, TicketPriority = priority, TicketStatus = "Created" };
+        new() { TenantCode = Tenant, SubscriberEmailAddress = email, SubscriberFirstName = "Sam", TicketFriendlyID = ticket, TicketPriority = priority, TicketStatus = "Created" };
 
     [Fact]
     public async Task DailySummarySendsOneEmailPerAddressWithItsTicketsByPriorityAndSkipsABlankAddress()
     {
-        using var services = Build(s => s.AddSingleton<INotificationSubscriberTicketSummaryQueries>(new SummaryRows(
-            Row("sam@mail.example", "LOW01", TicketPriority.Low), Row("kim@mail.example", "NRM01", TicketPriority.Normal),
-            Row("sam@mail.example", "URG01", TicketPriority.Urgent), Row(" ", "HGH01", TicketPriority.High))));
+        using var services = Build();
         using var scope = services.CreateScope();
+        var summaries = scope.ServiceProvider.GetRequiredService<IEntityRepositoryCache<NotificationSubscriberTicketSummary, Guid>>().GetRepositoryForTenant(Tenant, Tag);
+        foreach (var row in new[] { Row("sam@mail.example", "LOW01", TicketPriority.Low), Row("kim@mail.example", "NRM01", TicketPriority.Normal),
+                     Row("sam@mail.example", "URG01", TicketPriority.Urgent), Row(" ", "HGH01", TicketPriority.High) })
+            await summaries.Upsert(row);
         var publisher = (LoggingSagaPublisher)scope.ServiceProvider.GetRequiredService<IServiceBusPublisherFactory<Saga>>();
 
         Assert.Equal(2, await scope.ServiceProvider.GetRequiredService<DailySummaryEmailSender>().SendDailySummaryEmails(Tenant));
 
-        Assert.Equal(["sam@mail.example", "kim@mail.example"], publisher.SentEmails.Select(x => x.EmailParametersSource.ToAddress));
-        var table = (string)publisher.SentEmails.First().DocumentParametersSource.MergeFieldValues["TaskTable"];
+        Assert.Equal(["kim@mail.example", "sam@mail.example"], publisher.SentEmails.Select(x => x.EmailParametersSource.ToAddress).Order());
+        var table = (string)publisher.SentEmails.Single(x => x.EmailParametersSource.ToAddress == "sam@mail.example").DocumentParametersSource.MergeFieldValues["TaskTable"];
         Assert.True(table.IndexOf("URG01") < table.IndexOf("LOW01"));
         Assert.DoesNotContain("NRM01", table);
     }
@@ -107,17 +103,17 @@ public class NotificationTests
         var log = scope.ServiceProvider.GetRequiredService<ErrorLog>();
 
         var create = NewTicket(Contact("Alex Morgan"));
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
         var (toMobile, message) = Assert.Single(sms.SentMessages);
         Assert.Equal("+15550100001", toMobile);
         Assert.Contains($"/{Tenant}/t/{create.AggregateID}", message);
 
-        await commands.Handle<Ticket, CreateTicket>(NewTicket(), Tenant);
+        await commands.Handle<Ticket>(NewTicket(), Tenant);
         await scope.ServiceProvider.GetServices<ISubscribeToAsync<TicketCreated>>().OfType<TicketNotificationService>().Single()
             .Apply(new TicketCreated { Title = "Quiet", AssignedToPersonFriendlyID = "Unassigned", NotificationMetadata = new NotificationMetadata { ShouldNotify = true } }, Tenant);
         Assert.Empty(log.Entries);
 
-        await commands.Handle<Ticket, CreateTicket>(NewTicket(Contact("Sam Smith")), Tenant);
+        await commands.Handle<Ticket>(NewTicket(Contact("Sam Smith")), Tenant);
         Assert.Single(sms.SentMessages);
         Assert.Contains("No mobile number found for user Sam Smith", Assert.Single(log.Entries));
     }

@@ -25,11 +25,11 @@ public class ReadModelTests
         var rows = scope.ServiceProvider.GetRequiredService<IEntityRepositoryCache<CurrentTicket, Guid>>().GetRepositoryForTenant(Tenant, Tag);
         var create = NewTicket(Contact("Alex Morgan"));
 
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
         var row = await rows.GetByID(create.AggregateID);
         Assert.Equal(("ABCDE", "Leaking tap", "High", "Alex Morgan", true, 1), (row.FriendlyID, row.Title, row.TicketPriority, row.AssignedToPersonFriendlyID, row.IsActiveStatus, row.NotificationSubscribers.Count));
 
-        await commands.Handle<Ticket, CompleteTicket>(new CompleteTicket { AggregateID = create.AggregateID, CompletionNote = "Fixed" }, Tenant);
+        await commands.Handle<Ticket>(new CompleteTicket { AggregateID = create.AggregateID, CompletionNote = "Fixed" }, Tenant);
         row = await rows.GetByID(create.AggregateID);
         Assert.Equal((TicketStatus.Completed, "Fixed", false), (row.Status, row.LastStatusReason, row.IsActiveStatus));
     }
@@ -54,13 +54,13 @@ public class ReadModelTests
         var rows = scope.ServiceProvider.GetRequiredService<IEntityRepositoryCache<NotificationSubscriberTicketSummary, Guid>>().GetRepositoryForTenant(Tenant, Tag);
         var create = NewTicket(Contact("Alex Morgan", "alex@mail.example"));
 
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
-        await commands.Handle<Ticket, SubscribeContactsToTicket>(new SubscribeContactsToTicket { AggregateID = create.AggregateID, NotificationSubscribers = [Contact("Jordan Blake", "jordan@mail.example")] }, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
+        await commands.Handle<Ticket>(new SubscribeContactsToTicket { AggregateID = create.AggregateID, NotificationSubscribers = [Contact("Jordan Blake", "jordan@mail.example")] }, Tenant);
         var summaries = await rows.GetBy(nameof(NotificationSubscriberTicketSummary.TicketAggregateID), create.AggregateID);
         Assert.Equal(["alex@mail.example", "jordan@mail.example"], summaries.Select(x => x.SubscriberEmailAddress).Order());
         Assert.All(summaries, x => Assert.Equal(("ABCDE", "Created", "Alex Morgan"), (x.TicketFriendlyID, x.TicketStatus, x.AssignedToPersonFriendlyID)));
 
-        await commands.Handle<Ticket, CompleteTicket>(new CompleteTicket { AggregateID = create.AggregateID }, Tenant);
+        await commands.Handle<Ticket>(new CompleteTicket { AggregateID = create.AggregateID }, Tenant);
         Assert.Empty(await rows.GetBy(nameof(NotificationSubscriberTicketSummary.TicketAggregateID), create.AggregateID));
     }
 }

@@ -34,29 +34,29 @@ public class TicketTests
         var create = NewTicket();
         var id = create.AggregateID;
 
-        var ticket = await commands.Handle<Ticket, CreateTicket>(create, Tenant);
+        var ticket = await commands.Handle<Ticket>(create, Tenant);
         Assert.Equal((id, "ABCDE", TicketStatus.Created, "Unassigned", TicketPriority.High, "R9"),
             (ticket.AggregateID, ticket.FriendlyID, ticket.Status, ticket.AssignedToPersonFriendlyID, ticket.TicketPriority, ticket.RelatedRecordFriendlyID));
 
-        ticket = await commands.Handle<Ticket, UpdateTicket>(new UpdateTicket { AggregateID = id, Name = "FGHIJ", Status = TicketStatus.InProgress, Description = "Burst pipe", ReferenceNumber = "R10", AssignedToPersonFriendlyID = "Dana Morgan" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new UpdateTicket { AggregateID = id, Name = "FGHIJ", Status = TicketStatus.InProgress, Description = "Burst pipe", ReferenceNumber = "R10", AssignedToPersonFriendlyID = "Dana Morgan" }, Tenant);
         Assert.Equal(("FGHIJ", TicketStatus.InProgress, "Burst pipe", "R10", "Dana Morgan"), (ticket.FriendlyID, ticket.Status, ticket.Title, ticket.RelatedRecordFriendlyID, ticket.AssignedToPersonFriendlyID));
 
-        ticket = await commands.Handle<Ticket, PlaceTicketOnHold>(new PlaceTicketOnHold { AggregateID = id, HoldReasonNote = "Waiting for parts" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new PlaceTicketOnHold { AggregateID = id, HoldReasonNote = "Waiting for parts" }, Tenant);
         Assert.Equal((TicketStatus.OnHold, "Waiting for parts", true), (ticket.Status, ticket.LastStatusReason, ticket.IsActiveStatus));
 
-        ticket = await commands.Handle<Ticket, StartTicketInProgress>(new StartTicketInProgress { AggregateID = id, Note = "Parts came" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new StartTicketInProgress { AggregateID = id, Note = "Parts came" }, Tenant);
         Assert.Equal((TicketStatus.InProgress, "Parts came"), (ticket.Status, ticket.LastStatusReason));
 
-        ticket = await commands.Handle<Ticket, CompleteTicket>(new CompleteTicket { AggregateID = id, CompletionNote = "Fixed" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new CompleteTicket { AggregateID = id, CompletionNote = "Fixed" }, Tenant);
         Assert.Equal((TicketStatus.Completed, "Fixed", false), (ticket.Status, ticket.LastStatusReason, ticket.IsActiveStatus));
 
-        ticket = await commands.Handle<Ticket, ReopenTicket>(new ReopenTicket { AggregateID = id, ReasonNote = "Leaks again" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new ReopenTicket { AggregateID = id, ReasonNote = "Leaks again" }, Tenant);
         Assert.Equal((TicketStatus.Reopened, "Leaks again", true), (ticket.Status, ticket.LastStatusReason, ticket.IsActiveStatus));
 
-        ticket = await commands.Handle<Ticket, CancelTicket>(new CancelTicket { AggregateID = id, ReasonNote = "Moved out" }, Tenant);
+        ticket = await commands.Handle<Ticket>(new CancelTicket { AggregateID = id, ReasonNote = "Moved out" }, Tenant);
         Assert.Equal((TicketStatus.Cancelled, "Moved out", false), (ticket.Status, ticket.LastStatusReason, ticket.IsActiveStatus));
 
-        ticket = await commands.Handle<Ticket, UpdateTicketPriority>(new UpdateTicketPriority { AggregateID = id, TicketPriority = TicketPriority.Urgent }, Tenant);
+        ticket = await commands.Handle<Ticket>(new UpdateTicketPriority { AggregateID = id, TicketPriority = TicketPriority.Urgent }, Tenant);
         Assert.Equal((TicketPriority.Urgent, TicketStatus.Cancelled), (ticket.TicketPriority, ticket.Status));
 
         var events = await scope.ServiceProvider.GetRequiredService<IEventStore>().GetEvents(id, Tenant);
@@ -72,11 +72,11 @@ public class TicketTests
         var commands = scope.ServiceProvider.GetRequiredService<AggregateCommandHandler>();
         var create = NewTicket(Contact("Alex Morgan"));
 
-        var ticket = await commands.Handle<Ticket, CreateTicket>(create, Tenant);
+        var ticket = await commands.Handle<Ticket>(create, Tenant);
         Assert.Equal("Alex Morgan", ticket.AssignedToPersonFriendlyID);
         Assert.Equal(["Alex Morgan"], ticket.NotificationSubscribers.Select(x => x.FriendlyID));
 
-        ticket = await commands.Handle<Ticket, AssignPersonToTicket>(new AssignPersonToTicket { AggregateID = create.AggregateID, TicketContact = Contact("Taylor Reed") }, Tenant);
+        ticket = await commands.Handle<Ticket>(new AssignPersonToTicket { AggregateID = create.AggregateID, TicketContact = Contact("Taylor Reed") }, Tenant);
         Assert.Equal("Taylor Reed", ticket.AssignedToPersonFriendlyID);
         Assert.Equal(["Taylor Reed"], ticket.NotificationSubscribers.Select(x => x.FriendlyID));
     }
@@ -88,9 +88,9 @@ public class TicketTests
         using var scope = services.CreateScope();
         var commands = scope.ServiceProvider.GetRequiredService<AggregateCommandHandler>();
         var create = NewTicket(Contact("Alex Morgan"));
-        await commands.Handle<Ticket, CreateTicket>(create, Tenant);
+        await commands.Handle<Ticket>(create, Tenant);
 
-        var ticket = await commands.Handle<Ticket, SubscribeContactsToTicket>(new SubscribeContactsToTicket
+        var ticket = await commands.Handle<Ticket>(new SubscribeContactsToTicket
         {
             AggregateID = create.AggregateID,
             NotificationSubscribers = [Contact("Alex Morgan"), Contact("Jordan Blake"), Contact("Jordan Blake")],
