@@ -61,6 +61,7 @@ public class ServiceTests(TicketingServiceFixture fixture) : IClassFixture<Ticke
     public async Task ACreatedTicketComesBackFromEachQuery()
     {
         var id = await Create();
+        Assert.Equal("en-US", System.Globalization.CultureInfo.DefaultThreadCurrentCulture?.Name);
 
         Assert.Equal(id, Assert.Single(await _tickets.GetActive(_tenant))._id);
         Assert.Equal("Leaking tap", (await _tickets.GetByID(_tenant, id)).Title);
