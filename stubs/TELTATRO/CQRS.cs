@@ -74,7 +74,8 @@ namespace TELTATRO.CQRS.Core.EventStore
 
         public Task<IList<DomainEvent>> GetEvents(Guid aggregateID, string tenantCode)
         {
-            var stream = _streams.GetOrAdd((tenantCode, aggregateID), _ => []);
+            if (!_streams.TryGetValue((tenantCode, aggregateID), out var stream))
+                return Task.FromResult<IList<DomainEvent>>([]);
             lock (stream) return Task.FromResult<IList<DomainEvent>>(stream.ToList());
         }
 

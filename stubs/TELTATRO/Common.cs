@@ -43,7 +43,8 @@ namespace TELTATRO.Common.Logging
         public void AddToErrorLog(Exception exception, LogMetaData logMetaData)
         {
             Entries.Enqueue(exception.GetBestRelevantMessage());
-            logger.LogError(exception, "Tenant {TenantCode}: {Message}", logMetaData.TenantCode, exception.GetBestRelevantMessage());
+            logger.LogError(exception, "Tenant {TenantCode}: {Message} {Details}", logMetaData.TenantCode, exception.GetBestRelevantMessage(),
+                (exception as SimpleFriendlyException)?.DebuggingDictionary?.ToJson());
         }
 
         public void AddWarningToErrorLog(string warning, LogMetaData logMetaData)
@@ -61,6 +62,9 @@ namespace TELTATRO.Common.ErrorHandling.Exceptions
     {
         public string Hint { get; } = hint;
         public string? RawResult { get; } = rawResult;
+        /// <summary>
+        /// What the failed request was, written to the log with the error.
+        /// </summary>
         public Dictionary<string, object?>? DebuggingDictionary { get; } = debuggingDictionary;
     }
 
