@@ -27,7 +27,7 @@ app.MapPost("NoteStreamCommands/{tenantCode}/SaveNote", async (string tenantCode
 
     lock (noteStream.Notes)
         noteStream.Notes.Add((JObject)command["Note"]!);
-    logger.LogInformation("Note saved to stream {AggregateID} of tenant {TenantCode}: {Note}", aggregateID, tenantCode, command["Note"]?["Content"]);
+    logger.LogInformation("Note saved to stream {AggregateID} of tenant {TenantCode}: {Note}", aggregateID, tenantCode, command["Note"]?["Content"]?.ToString());
     return Results.Ok();
 });
 

@@ -89,6 +89,16 @@ public class ComponentTests
     }
 
     [Fact]
+    public void TicketsForRelatedRecordShowsAFailingQuerysMessage()
+    {
+        var http = new RecordingHttpHandler((_, _) => (HttpStatusCode.InternalServerError, "store is down"));
+        using var context = NewContext(http);
+        var cut = context.Render<TicketsForRelatedRecord>(p => p.Add(x => x.TenantCode, Tenant).Add(x => x.RelatedRecordFriendlyID, "R9"));
+
+        cut.WaitForAssertion(() => Assert.Contains("Error fetching tickets by related record ID: store is down", cut.Find(".alert-danger").TextContent));
+    }
+
+    [Fact]
     public void TicketsForRelatedRecordSplitsItsTicketsBetweenTheTabsByStatus()
     {
         var http = new RecordingHttpHandler((url, _) => url.EndsWith("CurrentTicketQueries/T1/GetByRelatedRecord/R9")

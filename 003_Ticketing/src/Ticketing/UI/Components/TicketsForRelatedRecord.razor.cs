@@ -74,6 +74,7 @@ namespace Ticketing.UI.Components
                 // On failure the counts keep their last values and the grid gets an empty list.
                 _errorMessage = ex.GetBestRelevantMessage();
                 EventLogger.AddToErrorLog(ex, LogMetaData.Create(TenantCode));
+                StateHasChanged();
                 return new List<CurrentTicket>();
             }
         }
