@@ -33,10 +33,9 @@ namespace Ticketing.UI.DataAccess.Queries
             var response = await _httpClient.GetAsync($"CurrentTicketQueries/{tenantCode}/Active");
 
             var resultRaw = await response.Content.ReadAsStringAsync();
-            // An empty or whitespace body is replaced by the reason phrase, so the log entry and
-            // the exception text carry something readable. On success this string also goes to the
-            // deserializer.
-            if (String.IsNullOrWhiteSpace(resultRaw))
+            // On failure an empty or whitespace body is replaced by the reason phrase, so the log
+            // entry and the exception text carry something readable.
+            if (!response.IsSuccessStatusCode && String.IsNullOrWhiteSpace(resultRaw))
                 resultRaw = response.ReasonPhrase;
 
             if (!response.IsSuccessStatusCode)
@@ -58,9 +57,8 @@ namespace Ticketing.UI.DataAccess.Queries
                 throw new HttpRequestException("CurrentTicketQueries.GetActive(): Error fetching active tickets.  Raw Result: " + resultRaw);
             }
 
-            // The null-forgiving operator assumes the API always returns a JSON array; a body of
-            // "null" would hand back null despite the non-null return type.
-            var result = JsonConvert.DeserializeObject<List<CurrentTicket>>(resultRaw)!;
+            // An empty body or a body of "null" gives an empty list.
+            var result = JsonConvert.DeserializeObject<List<CurrentTicket>>(resultRaw) ?? new List<CurrentTicket>();
             return result;
         }
 

@@ -27,7 +27,7 @@ namespace Ticketing.UI.DataAccess.Queries
             if (forNoteStreamID == Guid.Empty)
                 throw new ArgumentException("HiddenEventQueries.GetHiddenEvents(): NoteStreamID must be something real.");
             
-            var response = await _httpClient.GetAsync($"HiddenEventQueries/{tenantCode}/{forNoteStreamID}");
+            using var response = await _httpClient.GetAsync($"HiddenEventQueries/{tenantCode}/{forNoteStreamID}");
             
             var resultRaw = await response.Content.ReadAsStringAsync();
             // On failure the response is logged with its URL, body and reason phrase, then thrown,

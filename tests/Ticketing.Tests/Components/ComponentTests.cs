@@ -75,6 +75,12 @@ public class ComponentTests
         cut.WaitForAssertion(() => Assert.Equal(["2 Active", "1 Closed"], cut.FindAll(".e-tab-header").Select(x => x.TextContent)));
         Assert.Equal(2, cut.FindAll("tr.e-row").Count);
         Assert.Contains("New Ticket", cut.Markup);
+
+        var noContent = new RecordingHttpHandler((_, _) => (HttpStatusCode.NoContent, ""));
+        using var emptyContext = NewContext(noContent);
+        var empty = emptyContext.Render<AllTickets>(p => p.Add(x => x.TenantCode, Tenant));
+        empty.WaitForAssertion(() => Assert.Contains(noContent.Requests, x => x.Url.EndsWith("/Closed")));
+        Assert.Empty(empty.FindAll(".alert-danger"));
     }
 
     [Fact]
