@@ -62,5 +62,12 @@ public class ReadModelTests
 
         await commands.Handle<Ticket>(new CompleteTicket { AggregateID = create.AggregateID }, Tenant);
         Assert.Empty(await rows.GetBy(nameof(NotificationSubscriberTicketSummary.TicketAggregateID), create.AggregateID));
+
+        var noTenant = NewTicket();
+        noTenant.TenantCode = null;
+        await commands.Handle<Ticket>(noTenant, Tenant);
+        await rows.Upsert(new NotificationSubscriberTicketSummary { TicketAggregateID = noTenant.AggregateID, TenantCode = Tenant });
+        await commands.Handle<Ticket>(new SubscribeContactsToTicket { AggregateID = noTenant.AggregateID, NotificationSubscribers = [Contact("Jordan Blake")] }, Tenant);
+        Assert.Equal(Tenant, Assert.Single(await rows.GetBy(nameof(NotificationSubscriberTicketSummary.TicketAggregateID), noTenant.AggregateID)).TenantCode);
     }
 }

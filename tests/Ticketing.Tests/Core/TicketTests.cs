@@ -39,7 +39,7 @@ public class TicketTests
             (ticket.AggregateID, ticket.FriendlyID, ticket.Status, ticket.AssignedToPersonFriendlyID, ticket.TicketPriority, ticket.RelatedRecordFriendlyID));
 
         ticket = await commands.Handle<Ticket>(new UpdateTicket { AggregateID = id, Name = "FGHIJ", Status = TicketStatus.InProgress, Description = "Burst pipe", ReferenceNumber = "R10", AssignedToPersonFriendlyID = "Dana Morgan" }, Tenant);
-        Assert.Equal(("FGHIJ", TicketStatus.InProgress, "Burst pipe", "R10", "Dana Morgan"), (ticket.FriendlyID, ticket.Status, ticket.Title, ticket.RelatedRecordFriendlyID, ticket.AssignedToPersonFriendlyID));
+        Assert.Equal(("FGHIJ", TicketStatus.InProgress, "Leaking tap", "Burst pipe", "R10", "Dana Morgan"), (ticket.FriendlyID, ticket.Status, ticket.Title, ticket.Description, ticket.RelatedRecordFriendlyID, ticket.AssignedToPersonFriendlyID));
 
         ticket = await commands.Handle<Ticket>(new PlaceTicketOnHold { AggregateID = id, HoldReasonNote = "Waiting for parts" }, Tenant);
         Assert.Equal((TicketStatus.OnHold, "Waiting for parts", true), (ticket.Status, ticket.LastStatusReason, ticket.IsActiveStatus));

@@ -19,7 +19,7 @@ namespace Ticketing.Core.Domain.Events
         public string Name { get; set; }
         public TicketStatus Status { get; set; }
         /// <summary>
-        /// Stored as the ticket's Title when applied.
+        /// Stored as the ticket's Description when applied.
         /// </summary>
         public string Description { get; set; }
         /// <summary>

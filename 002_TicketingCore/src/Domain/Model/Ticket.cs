@@ -268,9 +268,9 @@ public class Ticket : Aggregate<Ticket>,
         // The friendly ID is overwritten with the event's Name.
         FriendlyID = e.Name;
         Status = e.Status;
-        // Title takes the event's Description; the stored Description and Category are not touched
+        // The stored Description takes the event's Description; Title and Category are not touched
         // by this event.
-        Title = e.Description;
+        Description = e.Description;
         RelatedRecordFriendlyID = e.ReferenceNumber;
         ReportedByFriendlyID = e.CustomerName;
         ReportedByMobilePhone = e.MobilePhone;

@@ -48,10 +48,6 @@ public class NotificationSubscriberTicketSummaryWriteHandler
         var readModelDataStoreConfigurationTag = _ticketingApiConfigurationOptions.Get(null).ReadModelDataStoreConfigurationTag;
         var repository = _notificationSubscriberTicketSummaryEntityRepositoryCache.GetRepositoryForTenant(tenantCode, readModelDataStoreConfigurationTag);
 
-        // Old rows are removed first so dropped subscribers and closed tickets leave no rows; a
-        // failure after this leaves the ticket with none.
-        await repository.DeleteBy("TicketAggregateID", ticket.AggregateID);
-
         NotificationSubscriberTicketSummary existingNotificationSubscriberTicketSummary = null;
 
         /*
@@ -61,11 +57,14 @@ public class NotificationSubscriberTicketSummaryWriteHandler
          */
         if (string.IsNullOrEmpty(ticket.TenantCode))
         {
-            // Runs after the delete above, and rows use new ids, so this lookup by ticket id finds
-            // nothing and the fallback is "missing".
-            existingNotificationSubscriberTicketSummary = await repository.GetByID(ticketID);
+            // Rows use new ids, so the lookup goes by the ticket's aggregate id, before the delete below.
+            existingNotificationSubscriberTicketSummary = (await repository.GetBy("TicketAggregateID", ticket.AggregateID)).FirstOrDefault();
             ticket.TenantCode = existingNotificationSubscriberTicketSummary?.TenantCode ?? "missing";
         }
+
+        // Old rows are removed before the new ones are written so dropped subscribers and closed
+        // tickets leave no rows; a failure after this leaves the ticket with none.
+        await repository.DeleteBy("TicketAggregateID", ticket.AggregateID);
 
         // Inactive tickets get no rows at all, so completing or cancelling a ticket clears its
         // summaries.
