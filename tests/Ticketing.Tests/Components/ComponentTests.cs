@@ -61,6 +61,20 @@ public class ComponentTests
     }
 
     [Fact]
+    public async Task NewTicketDialogShowsAFailedSaveAndLetsItBeTriedAgain()
+    {
+        using var context = NewContext(new RecordingHttpHandler((_, _) => (HttpStatusCode.InternalServerError, "store is down")));
+        var cut = context.Render<AddNewTicketDialog>(p => p.Add(x => x.TenantCode, Tenant));
+        await cut.InvokeAsync(() => cut.Instance.OpenDialogAsync("R9"));
+        cut.Find("#Title").Change("Leaking tap");
+        cut.Find("#TicketCategoryDropDown").Change("Maintenance");
+        cut.Find("button.btn-primary").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("store is down", cut.Find(".alert-warning").TextContent));
+        Assert.False(cut.Find("button.btn-primary").HasAttribute("disabled"));
+    }
+
+    [Fact]
     public void AllTicketsCountsActiveAndClosedTicketsInTheTabHeaders()
     {
         var http = new RecordingHttpHandler((url, _) => url switch

@@ -174,6 +174,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
             if (ticket == null)
             {
                 _errorMessage  = "Could not create ticket.";
+                _isSaveDisabled = false;
                 return;
             }
 
@@ -187,6 +188,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
         catch (Exception ex)
         {
             _errorMessage = ex.Message;
+            _isSaveDisabled = false;
             ErrorLogger.AddToErrorLog(ex, TELTATRO.Common.Logging.LogMetaData.Create(TenantCode));
         }
     }
