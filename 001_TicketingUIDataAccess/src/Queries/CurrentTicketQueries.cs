@@ -33,13 +33,14 @@ namespace Ticketing.UI.DataAccess.Queries
             var response = await _httpClient.GetAsync($"CurrentTicketQueries/{tenantCode}/Active");
 
             var resultRaw = await response.Content.ReadAsStringAsync();
-            // On failure an empty or whitespace body is replaced by the reason phrase, so the log
-            // entry and the exception text carry something readable.
-            if (!response.IsSuccessStatusCode && String.IsNullOrWhiteSpace(resultRaw))
-                resultRaw = response.ReasonPhrase;
 
             if (!response.IsSuccessStatusCode)
             {
+                // An empty or whitespace body is replaced by the reason phrase, so the log entry
+                // and the exception text carry something readable.
+                if (String.IsNullOrWhiteSpace(resultRaw))
+                    resultRaw = response.ReasonPhrase;
+
                 var debuggingDictionary = new Dictionary<string, object?>
                 {
                     {"requestURL", response.RequestMessage?.RequestUri?.ToString()},
