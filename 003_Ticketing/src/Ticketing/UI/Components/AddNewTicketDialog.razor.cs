@@ -97,8 +97,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
         
         // TenantCode must already be set here; it selects the data store the category drop-down
         // reads from.
-        var ds = TenantCatalog.GetDataStoreConfiguration(TenantCode);
-        _definedListDataStoreName = ds.Name;
+        _definedListDataStoreName = TenantCatalog.GetDataStoreConfiguration(TenantCode).Name;
     }
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
@@ -201,13 +200,13 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
         Guid ticketAggregateID = Guid.NewGuid();
         Guid ticketNoteStreamID = Guid.NewGuid();
         string shortCode = await DataGeneratorQueries.GetNextShortCode(TenantCode, 5);
-        TicketingContact? _assignedTicketingContact = null;
+        TicketingContact? assignedTicketingContact = null;
 
         if (!string.IsNullOrEmpty(_selectedPersonFriendlyIDAssignedToTicket))
         {
             // This is null when nobody is selected or when no loaded contact has the selected
             // FriendlyID.
-            _assignedTicketingContact = _availableTicketingContacts
+            assignedTicketingContact = _availableTicketingContacts
                 .FirstOrDefault(x => x.FriendlyID == _selectedPersonFriendlyIDAssignedToTicket);
         }
 
@@ -236,7 +235,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
             ReportedByFriendlyID = currentUserDisplayName,
             ReportedByEmailAddress = "",
             ReportedByMobilePhone = "",
-            AssignedToTicketingContact =_assignedTicketingContact,
+            AssignedToTicketingContact = assignedTicketingContact,
             TicketNoteStreamID = ticketNoteStreamID
         };
         
@@ -260,7 +259,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
 
         // The note stream is created only after the ticket exists, because it needs the FriendlyID
         // returned by the create command.
-        await NoteStreamCommands.SendCreateNoteStreamForRecordCommand(TenantCode, createNoteStreamForRecord!);
+        await NoteStreamCommands.SendCreateNoteStreamForRecordCommand(TenantCode, createNoteStreamForRecord);
 
         
         // The assignment note is appended to the stream created just above, so it must come after
@@ -285,7 +284,7 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
                 }                
             };
             
-            await NoteStreamCommands.SaveNote(TenantCode, saveNoteForAssignmentChange!);
+            await NoteStreamCommands.SaveNote(TenantCode, saveNoteForAssignmentChange);
         }
 
         
@@ -328,12 +327,9 @@ public partial class AddNewTicketDialog : TicketingComponent, IDisposable
 
     private void SelectedTicketCategoryChanged(DefinedListItem selectedItem)
     {
-        // Get the model out of the SelectionData object stored in Value
-        DefinedListItem item = (DefinedListItem)selectedItem;
-
         // The category is stored as the item's DefinedListValue, which save validation requires to
         // be non-empty.
-        _selectedTicketCategory = item.DefinedListValue;
+        _selectedTicketCategory = selectedItem.DefinedListValue;
     }
     private Task HandleTicketCategoryDropDownException(Exception ex)
     {
