@@ -45,9 +45,9 @@ namespace Ticketing.UI.Components
         }
 
 
-        private async Task OpenNewTicketDialog(string thingFriendlyID)
+        private async Task OpenNewTicketDialog(string relatedRecordFriendlyID)
         {
-            await _addNewTicketDialog?.OpenDialogAsync(thingFriendlyID);
+            await _addNewTicketDialog?.OpenDialogAsync(relatedRecordFriendlyID);
         }
 
         /// <summary>
