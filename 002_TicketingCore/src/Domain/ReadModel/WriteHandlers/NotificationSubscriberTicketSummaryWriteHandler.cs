@@ -58,7 +58,7 @@ public class NotificationSubscriberTicketSummaryWriteHandler
         if (string.IsNullOrEmpty(ticket.TenantCode))
         {
             // Rows use new ids, so the lookup goes by the ticket's aggregate id, before the delete below.
-            existingNotificationSubscriberTicketSummary = (await repository.GetBy("TicketAggregateID", ticket.AggregateID)).FirstOrDefault();
+            existingNotificationSubscriberTicketSummary = (await repository.GetBy("TicketAggregateID", ticket.AggregateID))?.FirstOrDefault();
             ticket.TenantCode = existingNotificationSubscriberTicketSummary?.TenantCode ?? "missing";
         }
 
